@@ -60,6 +60,12 @@ public class Match : Singleton<Match>
     // Update is called once per frame
     void Update()
     {
+        // While playing, a player with a team hands its control to the next corgi of that team.
+        for (int i = 0; i < 2; i++)
+        {
+            if (isPlaying && PlayerManager.Instance.players[i].teamID != -1 && KeyboardInput.GetKeyDown(i, KeyboardMap.Switch))
+                SwitchPlayer(PlayerManager.Instance.players[i].teamID, i);
+        }
     }
 
     /// <summary>
@@ -245,7 +251,6 @@ public class Match : Singleton<Match>
                         }
                     }
 
-                    yield return null;
                     break;
 
                 case MatchState.GoalScored:

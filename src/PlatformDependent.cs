@@ -1,6 +1,5 @@
 using UnityEngine;
 using Gardador.Toolkit.Utils;
-using Gardador.Toolkit.Rendering;
 
 public class PlatformDependent : MonoBehaviour
 {

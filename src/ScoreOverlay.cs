@@ -1,6 +1,5 @@
 using UnityEngine;
 using Gardador.Toolkit.Utils;
-using Gardador.Toolkit.Rendering;
 using UnityEngine.UI;
 
 public class ScoreOverlay : MonoBehaviour
@@ -19,12 +18,12 @@ public class ScoreOverlay : MonoBehaviour
     {
         if (Match.Instance.state == Match.MatchState.GameEnd)
         {
-            // The win caption takes the colour of the last team to score, not a colour looked up
-            // from winnerTeam.
-            overlayCaption.color = TeamManager.Instance.GetTeamColor(Match.Instance.lastScoredTeam);
+            // The win caption takes the colour of the team winnerTeam names: team 1 only with more
+            // goals.
+            overlayCaption.color = TeamManager.Instance.GetTeamColor(Match.Instance.teamScores[1] > Match.Instance.teamScores[0] ? 1 : 0);
             overlayCaption.text = Match.Instance.winnerTeam + " WINS!";
         } 
-        else if (Match.Instance.state == Match.MatchState.WaitingForStart)
+        else if (Match.Instance.state == Match.MatchState.Starting)
         {
             overlayCaption.color = defaultColor;
             // During the countdown the caption shows whatever text Match supplies.

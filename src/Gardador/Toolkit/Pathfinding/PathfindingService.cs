@@ -125,9 +125,8 @@ namespace Gardador.Toolkit.Pathfinding
         }
 
         /// <summary>
-        /// Requests that are Idle or already Calculating are ignored, so a new request object
-        /// starts at Idle and is never queued. Requests are also dropped until the solver coroutine
-        /// has set isRunning.
+        /// Requests already queued (Pending) or being solved (Calculating) are ignored. Requests are
+        /// also dropped until the solver coroutine has set isRunning.
         /// </summary>
         public void RequestPath(PathRequest req)
         {
@@ -135,7 +134,7 @@ namespace Gardador.Toolkit.Pathfinding
             {
                 return;
             }
-            if (req.status == PathRequest.PathRequestStatus.Idle || req.status == PathRequest.PathRequestStatus.Calculating)
+            if (req.status == PathRequest.PathRequestStatus.Pending || req.status == PathRequest.PathRequestStatus.Calculating)
             {
                 //nothing
             }
@@ -212,6 +211,10 @@ namespace Gardador.Toolkit.Pathfinding
                             for (int i = 0; i < currentArea.neighbors.Count; i++)
                             {
                                 NavigationArea tempNeighbor = currentArea.neighbors[i];
+
+                                // Closed areas keep their parent, so the parents never form a loop.
+                                if (tempNeighbor.isClosed)
+                                    continue;
 
                                 // Costs use squared distances, so a diagonal step costs 2 or 3
                                 // against 1 for a straight one, and the heuristic is squared too.

@@ -129,14 +129,14 @@ namespace Gardador.Toolkit.Pooling
         }
 
         /// <summary>
-        /// Copies only the position, and bindOffset is not applied; the loop ends once the object
-        /// is pushed or the binding is cleared.
+        /// Copies only the position, offset by bindOffset; the loop ends once the object is pushed
+        /// or the binding is cleared.
         /// </summary>
         IEnumerator UpdateBinding() {
             while(isAlive && null != bindObject) {
                 
                 if(null != bindObject)
-                    transform.position = bindObject.position;
+                    transform.position = bindObject.position + bindOffset;
                
                 yield return null;
             }

@@ -208,7 +208,7 @@ namespace Gardador.Toolkit.Save
             }
         }
         /// <summary>
-        /// Only the player preferences store is handled here.
+        /// Deletes the slot from the store in use: the player preferences or the slot's file.
         /// </summary>
         public void DeleteSave(int slot) {
             if(usePlayerPrefs) {
@@ -218,6 +218,8 @@ namespace Gardador.Toolkit.Save
                     PlayerPrefs.DeleteKey("SAVEDATA_" + slot.ToString("0000"));
                     PlayerPrefs.SetInt("SAVEDATA_SIZE", currentSize);
                 }
+            } else {
+                File.Delete(Application.dataPath + "/../Save/savedata_" + slot.ToString("0000") + ".sav");
             }
 
         }

@@ -1,0 +1,8 @@
+namespace Gardador.Toolkit.Data
+{
+    [System.Serializable]
+    public class DatabaseEntry
+    {
+        public string name;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Gardador.Toolkit.Pathfinding
+{
+    public class Path
+    {
+        public Vector3[] waypoints;
+    }
+}
