@@ -30,17 +30,6 @@ namespace UnityEngine
                 && point.y >= lo.y && point.y <= hi.y
                 && point.z >= lo.z && point.z <= hi.z;
         }
-
-        public bool Intersects(Bounds other)
-        {
-            Vector3 aMin = min;
-            Vector3 aMax = max;
-            Vector3 bMin = other.min;
-            Vector3 bMax = other.max;
-            return aMin.x < bMax.x && aMax.x > bMin.x
-                && aMin.y < bMax.y && aMax.y > bMin.y
-                && aMin.z < bMax.z && aMax.z > bMin.z;
-        }
     }
 
     public struct Ray
@@ -59,11 +48,6 @@ namespace UnityEngine
         {
             get { return dir; }
             set { dir = value.normalized; }
-        }
-
-        public Vector3 GetPoint(float distance)
-        {
-            return origin + direction * distance;
         }
     }
 }

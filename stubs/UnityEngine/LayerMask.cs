@@ -40,14 +40,5 @@ namespace UnityEngine
             }
             return -1;
         }
-
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= layerNames.Length || layerNames[layer] == null)
-            {
-                return "";
-            }
-            return layerNames[layer];
-        }
     }
 }

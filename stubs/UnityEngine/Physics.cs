@@ -11,34 +11,16 @@ namespace UnityEngine
         public Vector3 normal;
         public float distance;
         public Collider collider;
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
-        }
     }
 
     public class Collision
     {
         public Collider collider;
-        public Rigidbody rigidbody;
-        public Vector3 relativeVelocity;
-
-        public GameObject gameObject
-        {
-            get { return collider.gameObject; }
-        }
-
-        public Transform transform
-        {
-            get { return collider.transform; }
-        }
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-        public const int AllLayers = ~0;
 
         internal static readonly List<Collider> colliders = new List<Collider>();
         internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
@@ -182,17 +164,7 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    Rigidbody otherBody = other.GetComponent<Rigidbody>();
-                    Vector3 otherVelocity = otherBody != null ? otherBody.velocity : Vector3.zero;
-                    Collision toBody = new Collision();
-                    toBody.collider = other;
-                    toBody.rigidbody = otherBody;
-                    toBody.relativeVelocity = otherVelocity - body.velocity;
-                    Collision toOther = new Collision();
-                    toOther.collider = own;
-                    toOther.rigidbody = body;
-                    toOther.relativeVelocity = body.velocity - otherVelocity;
-                    events.Add(new Collision[] { toBody, toOther });
+                    events.Add(new Collision[] { new Collision { collider = other }, new Collision { collider = own } });
                 }
             }
             touching = now;

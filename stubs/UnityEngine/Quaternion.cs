@@ -37,11 +37,6 @@ namespace UnityEngine
             return Euler(euler.x, euler.y, euler.z);
         }
 
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            return LookRotation(forward, Vector3.up);
-        }
-
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 f = forward.normalized;
@@ -142,45 +137,6 @@ namespace UnityEngine
             Vector3 u = new Vector3(q.x, q.y, q.z);
             Vector3 t = Vector3.Cross(u, v) * 2f;
             return v + t * q.w + Vector3.Cross(u, t);
-        }
-
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                double m12 = 2.0 * ((double)y * z - (double)x * w);
-                double m10 = 2.0 * ((double)x * y + (double)z * w);
-                double m11 = 1.0 - 2.0 * ((double)x * x + (double)z * z);
-                double cx = Math.Sqrt(m10 * m10 + m11 * m11);
-                double ex = Math.Atan2(-m12, cx);
-                double ey;
-                double ez;
-                if (cx < 1e-4)
-                {
-                    double m00 = 1.0 - 2.0 * ((double)y * y + (double)z * z);
-                    double m20 = 2.0 * ((double)x * z - (double)y * w);
-                    ey = Math.Atan2(-m20, m00);
-                    ez = 0.0;
-                }
-                else
-                {
-                    double m02 = 2.0 * ((double)x * z + (double)y * w);
-                    double m22 = 1.0 - 2.0 * ((double)x * x + (double)y * y);
-                    ey = Math.Atan2(m02, m22);
-                    ez = Math.Atan2(m10, m11);
-                }
-                return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
-            }
-        }
-
-        private static float Wrap(double rad)
-        {
-            float deg = (float)(rad * 180.0 / Math.PI) % 360f;
-            if (deg < 0f)
-            {
-                deg += 360f;
-            }
-            return deg >= 360f ? 0f : deg + 0f;
         }
 
         public override string ToString()

@@ -73,11 +73,9 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public float spatialBlend;
-        public bool isPlaying { get; private set; }
 
         public void Play()
         {
-            isPlaying = clip;
         }
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
         public static float fixedDeltaTime = 0.02f;
 
         public static float time { get { return (float)scaledTime; } }
-        public static float unscaledTime { get { return (float)realTime; } }
         public static float realtimeSinceStartup { get { return (float)realTime; } }
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta * timeScale; } }
         public static float unscaledDeltaTime { get { return frameDelta; } }

@@ -278,16 +278,17 @@ namespace Gardador.Toolkit.Pathfinding
                             if (CheckMSSinceT0())
                                 yield return new WaitForEndOfFrame();
 
-                            // An empty open list means no reachable route, and the request is
-                            // marked Fail.
-                            if (open.Count == 0)
+                            if (currentArea == goalArea)
                             {
-                                request.status = PathRequest.PathRequestStatus.Fail;
                                 break;
                             }
 
-                            if (currentArea == goalArea)
+                            // An empty open list means no reachable route, and the request is
+                            // marked Fail; the goal is checked first, since it may be the last
+                            // open area.
+                            if (open.Count == 0)
                             {
+                                request.status = PathRequest.PathRequestStatus.Fail;
                                 break;
                             }
                         }
