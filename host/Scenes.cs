@@ -46,8 +46,8 @@ namespace Host
             keyboard.actions = new List<string> { "Left", "Right", "Forward", "Back", "Switch" };
             keyboard.keymaps = new List<KeyboardInput.KeyMap>
             {
-                Keymap("Player 1", KeyCode.A, KeyCode.D, KeyCode.W, KeyCode.S, KeyCode.LeftShift),
-                Keymap("Player 2", KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.RightShift)
+                Keymap("Player 1", keyboard.actions, KeyCode.A, KeyCode.D, KeyCode.W, KeyCode.S, KeyCode.LeftShift),
+                Keymap("Player 2", keyboard.actions, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.RightShift)
             };
             Keep(keyboard);
 
@@ -183,10 +183,9 @@ namespace Host
             return category;
         }
 
-        static KeyboardInput.KeyMap Keymap(string name, params KeyCode[] keys)
+        static KeyboardInput.KeyMap Keymap(string name, List<string> actions, params KeyCode[] keys)
         {
             var map = new KeyboardInput.KeyMap { name = name, items = new List<KeyboardInput.KeyMapItem>() };
-            string[] actions = { "Left", "Right", "Forward", "Back", "Switch" };
             for (int i = 0; i < keys.Length; i++)
                 map.items.Add(new KeyboardInput.KeyMapItem { actionName = actions[i], key = keys[i] });
             return map;
