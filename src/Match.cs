@@ -282,10 +282,10 @@ public class Match : Singleton<Match>
                     break;
 
                 case MatchState.GameEnd:
-                    // This state is set again on every pass while the coroutine runs.
+                    // The game is set over once and the match flow ends here, so a later CleanUp
+                    // keeps its None state.
                     Game.Instance.gameState = Game.GameState.GameOver;
-                    
-                    break;
+                    yield break;
             }
 
             yield return null;

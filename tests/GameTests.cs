@@ -325,6 +325,23 @@ public class GameTests
     }
 
     [Fact]
+    public void G11_ExitToMenuAfterFullTimeLetsANewGameStart()
+    {
+        Host.Scenes.Start();
+        Match match = Kickoff();
+        match.teamScores[1] = 1;
+        match.matchTime = 0.1f;
+        Engine.Frames(10);
+        Assert.Equal(Game.GameState.GameOver, Game.Instance.gameState);
+
+        Game.Instance.ExitToMenu();
+        Engine.Frames(2);
+        Game.Instance.StartNewGame();
+        Engine.Frames(250);
+        Assert.Contains(" screen GameHUD game Playing match Playing", Host.Commands.Screen());
+    }
+
+    [Fact]
     public void G12_CameraFollowsTheBallAndTurnsInputToItsHeading()
     {
         Host.Scenes.Start();
@@ -435,7 +452,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Issue4_AGoalWithoutAMatchMakesNoMatch()
+    public void G7_AGoalWithoutAMatchMakesNoMatch()
     {
         Host.Scenes.Start();
         Goal goal = new GameObject("Goal", typeof(BoxCollider)).AddComponent<Goal>();
@@ -447,7 +464,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Issue4_AfterPlayAgainGoalsScoreInTheNewMatch()
+    public void G11_AfterPlayAgainGoalsScoreInTheNewMatch()
     {
         Host.Scenes.Start();
         Match old = Kickoff();
