@@ -53,11 +53,14 @@ namespace Host
                         Panel(words[1]).colorSlider.value = float.Parse(words[2], Invariant);
                         break;
                     case "bind":
-                        KeyboardInput.ConfigureKeys(int.Parse(words[1], Invariant), (e, map, item, keymap) =>
+                        int player = int.Parse(words[1], Invariant);
+                        if (player < 0 || player >= UnityEngine.Object.FindObjectOfType<KeyboardInput>().keymaps.Count)
+                            throw new ArgumentException(words[1]);
+                        KeyboardInput.ConfigureKeys(player, (e, map, item, keymap) =>
                             output.WriteLine("bind {0} item {1}{2}", e, item, item < 0 ? string.Empty : " " + keymap.items[item].actionName + "=" + keymap.items[item].key));
                         break;
                     case "ball":
-                        if (Match.Exists)
+                        if (Match.Exists && Match.Instance.ball)
                             Match.Instance.ball.transform.position = new Vector3(float.Parse(words[1], Invariant), float.Parse(words[2], Invariant), float.Parse(words[3], Invariant));
                         break;
                     default:
@@ -95,7 +98,10 @@ namespace Host
         static TeamSetupPanel Panel(string team)
         {
             int t = int.Parse(team, Invariant);
-            return UnityEngine.Object.FindObjectsOfType<TeamSetupPanel>().First(p => p.team == t);
+            TeamSetupPanel panel = UnityEngine.Object.FindObjectsOfType<TeamSetupPanel>().FirstOrDefault(p => p.team == t);
+            if (!panel)
+                throw new ArgumentException(team);
+            return panel;
         }
 
         public static string Screen()
@@ -124,8 +130,14 @@ namespace Host
             {
                 foreach (CorgiController corgi in Match.Instance.players)
                     s.AppendFormat(Invariant, "{0} team {1} {2} {3} at {4}\n", corgi.name, corgi.teamID, corgi.controlType, corgi.controllerID, corgi.root.position);
-                s.AppendFormat(Invariant, "ball at {0}\n", Match.Instance.ball.transform.position);
+                Ball ball = Match.Instance.ball;
+                if (ball)
+                    s.AppendFormat(Invariant, "ball at {0} particles {1}\n", ball.transform.position, ball.hitParticles.particleCount);
             }
+            if (CameraController.Exists)
+                s.AppendFormat(Invariant, "camera at {0}\n", CameraController.Instance.transform.position);
+            string[] sounds = UnityEngine.Object.FindObjectsOfType<AudioSource>().Select(a => a.clip.name).ToArray();
+            s.AppendFormat(Invariant, "sounds {0}\n", sounds.Length > 0 ? string.Join(", ", sounds) : "-");
             return s.ToString();
         }
     }
