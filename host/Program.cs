@@ -14,6 +14,7 @@ namespace Host
         public static void Main(string[] args)
         {
             Application.dataPath = Path.Combine(Path.GetTempPath(), "corgi-football", "Data");
+            PlayerPrefs.filePath = Path.Combine(Application.dataPath, "PlayerPrefs.json");
             Scenes.Start();
             Engine.Frame();
             Console.Write(Commands.Screen());

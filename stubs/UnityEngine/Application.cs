@@ -1,8 +1,10 @@
 // Stand-in for Unity's Application, PlayerPrefs, Debug, Gizmos and attributes: plain; preferences
-// last for the run, gizmos draw nothing and the log goes to standard error.
+// last for the run unless the host gives them a file, gizmos draw nothing and the log goes to
+// standard error.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -14,11 +16,48 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        static Dictionary<string, object> values = new Dictionary<string, object>();
+        // The file the values are kept in between runs, read when they are first used and written
+        // when they change; none keeps them for the run only.
+        public static string filePath { get; set; }
+
+        static Dictionary<string, object> store;
+
+        static Dictionary<string, object> values
+        {
+            get
+            {
+                if (store == null)
+                {
+                    store = new Dictionary<string, object>();
+                    if (filePath != null && File.Exists(filePath))
+                    {
+                        foreach (JsonProperty p in JsonDocument.Parse(File.ReadAllText(filePath)).RootElement.EnumerateObject())
+                            store[p.Name] = p.Value.ValueKind == JsonValueKind.Number ? p.Value.GetInt32() : p.Value.GetString();
+                    }
+                }
+                return store;
+            }
+        }
+
+        static void Write()
+        {
+            if (filePath != null)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
+                File.WriteAllText(filePath, JsonSerializer.Serialize(store));
+            }
+        }
+
+        // Drops the values held, so that the next use reads the file again, or starts empty.
+        internal static void Reset()
+        {
+            store = null;
+        }
 
         public static void SetInt(string key, int value)
         {
             values[key] = value;
+            Write();
         }
 
         public static int GetInt(string key, int defaultValue = 0)
@@ -29,6 +68,7 @@ namespace UnityEngine
         public static void SetString(string key, string value)
         {
             values[key] = value;
+            Write();
         }
 
         public static string GetString(string key, string defaultValue = "")
@@ -44,11 +84,13 @@ namespace UnityEngine
         public static void DeleteKey(string key)
         {
             values.Remove(key);
+            Write();
         }
 
         public static void DeleteAll()
         {
             values.Clear();
+            Write();
         }
     }
 

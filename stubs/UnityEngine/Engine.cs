@@ -64,7 +64,8 @@ namespace UnityEngine
                 Frame();
         }
 
-        // Destroys everything at once and clears time, input, preferences and the scene hooks.
+        // Destroys everything at once and clears time, input and the scene hooks; the preferences
+        // held are dropped (a fresh store, or the host's file read again).
         public static void Reset()
         {
             foreach (GameObject go in gameObjects.ToArray())
@@ -80,7 +81,7 @@ namespace UnityEngine
             fixedTime = 0;
             Time.Reset();
             Input.Reset();
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Reset();
             Physics.Clear();
             SceneManager.Reset();
             Random.InitState(0);
