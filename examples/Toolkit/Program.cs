@@ -1,5 +1,6 @@
-// Example: the toolkit used as a library, on the Unity stand-in: two paths round a wall, a pooled object,
-// a save and its load, a player joining and leaving. Usage: Toolkit [folder] (saves go to folder/Save).
+// Example: the toolkit used as a library, on the Unity stand-in: two paths round a wall and an agent
+// following one, a pooled object, a save and its load, a player joining and leaving.
+// Usage: Toolkit [folder] (saves go to folder/Save).
 using System;
 using Path = System.IO.Path;
 using Gardador.Toolkit.Data;
@@ -79,6 +80,21 @@ namespace Example
             pathfinder.RequestPath(new Vector3(-3, 0, -3), new Vector3(3, 0, -3), request);
             RunUntil(() => outcome != null);
             Console.WriteLine("Pathfinder: " + outcome + ": " + string.Join(" ", request.path.waypoints.ConvertAll(w => w.position)));
+
+            // PathfinderAgent: asks for its path round the wall and steers; the example moves it, as a game would.
+            var agent = new GameObject("Agent").AddComponent<PathfinderAgent>();
+            agent.transform.position = new Vector3(-3, 0, -3);
+            agent.targetPosition = new Vector3(3, 0, -3);
+            agent.visibilityBlockMask = 1 << 9;
+            Engine.Frame();
+            Pathfinder.PathRequest agentRequest = agent.UpdatePath();
+            RunUntil(() => agentRequest.status == Pathfinder.PathRequest.Status.Solved || agentRequest.status == Pathfinder.PathRequest.Status.Failed);
+            for (int i = 0; i < 1200 && agentRequest.status == Pathfinder.PathRequest.Status.Solved && !agentRequest.path.isFinished; i++)
+            {
+                Engine.Frame();
+                agent.transform.position += agent.movementDirection * 3f * Time.deltaTime;
+            }
+            Console.WriteLine("Agent: from " + new Vector3(-3, 0, -3) + " by " + agentRequest.path.waypoints.Count + " waypoints to " + agent.transform.position);
 
             // PathfindingService: grid A* round the blocked cells; it starts on the next frame.
             PathfindingService service = Singleton<PathfindingService>.Instance;
