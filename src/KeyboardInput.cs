@@ -254,15 +254,16 @@ public class KeyboardInput : MonoBehaviour
     }
     public static void LoadConfiguration()
     {
-        // Keys are read back by position, so a stored string needs at least as many entries as the
-        // keymap has items; the trailing "|" yields an empty last element that is never parsed.
+        // Keys are read back by position; items past the stored entries, such as an action added
+        // since the save, keep their key. The trailing "|" yields an empty last element that is
+        // never parsed.
         for (int i = 0; i < instance.keymaps.Count; i++)
         {
             if (PlayerPrefs.HasKey(instance.configName + "." + i))
             {
                 string[] itemStr = PlayerPrefs.GetString(instance.configName + "." + i).Split('|');
 
-                for (int j = 0; j < instance.keymaps[i].items.Count; j++)
+                for (int j = 0; j < instance.keymaps[i].items.Count && j < itemStr.Length - 1; j++)
                 {
                     instance.keymaps[i].items[j].key = (KeyCode)int.Parse(itemStr[j], CultureInfo.InvariantCulture);
                 }

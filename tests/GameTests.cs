@@ -437,6 +437,13 @@ public class GameTests
         Assert.Equal(new[] { KeyCode.W, KeyCode.None, KeyCode.A }, keyboard.keymaps[0].items.Select(i => i.key));
         Assert.Equal(new[] { KeyCode.UpArrow, KeyCode.None, KeyCode.LeftArrow }, keyboard.keymaps[1].items.Select(i => i.key));
         Assert.Equal("Player 2", keyboard.keymaps[1].name);
+
+        // Keys saved before an action was added load into the items they cover; the new one keeps its key.
+        KeyboardInput.SaveConfiguration();
+        keyboard.actions.Add("Kick");
+        keyboard.UpdateKeymapData();
+        KeyboardInput.LoadConfiguration();
+        Assert.Equal(new[] { KeyCode.W, KeyCode.None, KeyCode.A, KeyCode.None }, keyboard.keymaps[0].items.Select(i => i.key));
     }
 
     [Fact]
