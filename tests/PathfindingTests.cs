@@ -93,6 +93,12 @@ namespace Tests
             pathfinder.RequestPath(Vector3.zero, new Vector3(4, 0, 0), after);
             Engine.Frames(10);
             Assert.Equal(Pathfinder.PathRequest.Status.Idle, after.status);
+
+            // Initialized again, it solves again.
+            pathfinder.StartCoroutine(pathfinder.Initialize());
+            RunUntil(() => pathfinder.isInitialized);
+            Solve(pathfinder, new Vector3(4.5f, 3, 0.5f), out succeeded);
+            Assert.True(succeeded);
         }
 
         [Fact]
@@ -155,6 +161,12 @@ namespace Tests
                 // Each step goes to one of the 26 neighbouring cells.
                 Assert.True(i == 0 || Vector3.Distance(points[i - 1], points[i]) < 1.8f);
             }
+
+            // A goal in the upper half of the last cell is in that cell.
+            Assert.Equal(PathRequest.PathRequestStatus.Success, Request(service, new Vector3(4.7f, 0, 0)).status);
+            // The grid follows its bounds' centre: moved to z -2..8, it reaches z = 7.
+            service.Initialize(new Bounds(new Vector3(0, 0, 3), Vector3.one * 10));
+            Assert.Equal(PathRequest.PathRequestStatus.Success, Request(service, new Vector3(3, 0, 7)).status);
         }
 
         // Rules.
@@ -167,6 +179,29 @@ namespace Tests
             Solve(pathfinder, new Vector3(11, 0, 0), out bool succeeded);
 
             Assert.False(succeeded);
+            // A target outside the cells fails too, and says so.
+            Assert.Equal(Pathfinder.PathRequest.Status.Failed, Solve(pathfinder, new Vector3(200, 0, 0), out succeeded).status);
+            Assert.False(succeeded);
+        }
+
+        [Fact]
+        public void Pathfinder_LinkLongerThanAThousand_IsFound()
+        {
+            Engine.Reset();
+            Box(new Vector3(505, -0.5f, 0), new Vector3(1020, 1, 4), 0);
+            foreach (float x in new[] { 0f, 1010f })
+            {
+                var waypoint = new GameObject("Waypoint").AddComponent<Waypoint>();
+                waypoint.isCoreWaypoint = true;
+                waypoint.transform.position = new Vector3(x, 1, 0);
+            }
+            Pathfinder pathfinder = Singleton<Pathfinder>.Instance;
+            pathfinder.StartCoroutine(pathfinder.Initialize());
+            RunUntil(() => pathfinder.isInitialized);
+
+            Solve(pathfinder, new Vector3(1010, 0, 0), out bool succeeded);
+
+            Assert.True(succeeded);
         }
 
         [Fact]

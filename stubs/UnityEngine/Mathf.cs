@@ -80,5 +80,10 @@ namespace UnityEngine
         {
             return (int)Math.Ceiling(f);
         }
+
+        public static int FloorToInt(float f)
+        {
+            return (int)Math.Floor(f);
+        }
     }
 }

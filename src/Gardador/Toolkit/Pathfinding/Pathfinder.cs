@@ -274,6 +274,8 @@ namespace Gardador.Toolkit.Pathfinding {
         {
             StopAllCoroutines();
             if (queue != null) queue.Clear();
+            // The solver stopped with the coroutines; the next RequestPath starts it again.
+            queue = null;
             isInitialized = false;
         }
 
@@ -382,6 +384,7 @@ namespace Gardador.Toolkit.Pathfinding {
                 Cell temp = GetCell(activeRequest.source);
                 if (temp == null) {
                     Debug.Log("sourceroom == NULL");
+                    activeRequest.status = PathRequest.Status.Failed;
                     if (activeRequest.OnFailed != null) activeRequest.OnFailed();
                     activeRequest = null;
                     continue;
@@ -393,6 +396,7 @@ namespace Gardador.Toolkit.Pathfinding {
                 temp = GetCell(activeRequest.target);
                 if (temp == null) {
                     Debug.Log("Targetroom == NULL");
+                    activeRequest.status = PathRequest.Status.Failed;
                     if (activeRequest.OnFailed != null) activeRequest.OnFailed();
                     activeRequest = null;
                     continue;
@@ -414,7 +418,7 @@ namespace Gardador.Toolkit.Pathfinding {
 
                 // same wp as source and target
                 if (source == target) {
-                    activeRequest.status = PathRequest.Status.Idle;
+                    activeRequest.status = PathRequest.Status.Solved;
                     activeRequest.path.currentIndex = 0;
                     activeRequest.path.waypoints.Clear();
                     // When both ends map to the same waypoint, the path is just the midpoint
@@ -469,7 +473,9 @@ namespace Gardador.Toolkit.Pathfinding {
                             used.Enqueue(wp);
                             wp.parent = current;
                             wp.G = current.G + Vector3.Distance(current.position, wp.position);
-                            wp.H = (wp.position - target.position).sqrMagnitude;
+                            // The search runs from the target, so the estimate is the distance
+                            // left to the source.
+                            wp.H = Vector3.Distance(wp.position, source.position);
                             wp.F = wp.G + wp.H;
                         } else {
                             float cdist = (current.G + Vector3.Distance(current.position, wp.position));
@@ -549,6 +555,7 @@ namespace Gardador.Toolkit.Pathfinding {
             request.target = target + Vector3.up*floorOffset;
 
             queue.Enqueue(request);
+            request.status = PathRequest.Status.Queued;
         }
 
         /// <summary>
@@ -677,7 +684,7 @@ namespace Gardador.Toolkit.Pathfinding {
                     if (floorDiff > stepOffset)
                         continue;
 
-                    float dist = (position - waypoints[i].floorPoint + Vector3.up*floorOffset).magnitude;
+                    float dist = (position - (waypoints[i].floorPoint + Vector3.up*floorOffset)).magnitude;
                     if (dist < neardist)
                         if (dist < radius || waypoints[i].Raycast(position, mask, radius, floorOffset))
                         {
@@ -736,6 +743,8 @@ namespace Gardador.Toolkit.Pathfinding {
 
             public void Clear()
             {
+                // Requests dropped from the queue may be asked for again.
+                foreach (PathRequest r in queue) r.status = PathRequest.Status.Idle;
                 hash.Clear();
                 queue.Clear();
             }

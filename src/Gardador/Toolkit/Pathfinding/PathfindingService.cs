@@ -50,7 +50,7 @@ namespace Gardador.Toolkit.Pathfinding
 
             // Moves this object to the grid's minimum corner so that local coordinates line up
             // with cell indices.
-            transform.position = areaToCover.extents * -1;
+            transform.position = areaToCover.center - areaToCover.extents;
 
             for (int x = 0; x < cells.GetLength(0); x++)
             {
@@ -354,11 +354,10 @@ namespace Gardador.Toolkit.Pathfinding
 
         NavigationArea GetArea(Vector3 pos)
         {
-            // Adds 0.5 and then truncates, which rounds non-negative coordinates to the nearest
-            // index. Values just below zero still truncate to 0.
-            int posX = (int)(pos.x + 0.5f);
-            int posY = (int)(pos.y + 0.5f);
-            int posZ = (int)(pos.z + 0.5f);
+            // Cell x spans local x to x + 1, so the index is the coordinate rounded down.
+            int posX = Mathf.FloorToInt(pos.x);
+            int posY = Mathf.FloorToInt(pos.y);
+            int posZ = Mathf.FloorToInt(pos.z);
             if (posX > -1 && posX < cells.GetLength(0) && posY > -1 && posY < cells.GetLength(1) && posZ > -1 && posZ < cells.GetLength(2))
             {
                 return cells[posX, posY, posZ].area;

@@ -54,11 +54,13 @@ namespace Gardador.Toolkit.Pathfinding
         }
 
         /// <summary>
-        /// Drops floorPoint onto walkable ground within 100 units below, and falls back to the
-        /// transform position when none is found.
+        /// Clears what a search left behind, so a pathfinder initialized again starts clean. Drops
+        /// floorPoint onto walkable ground within 100 units below, and falls back to the transform
+        /// position when none is found.
         /// </summary>
         internal void Initialize()
         {
+            Reset();
             RaycastHit result;
             if (Physics.Raycast(transform.position, Vector3.down, out result, 100, Pathfinder.Instance.walkableLayer))
             {
