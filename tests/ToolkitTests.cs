@@ -116,6 +116,11 @@ namespace Tests
 
                 saves.DeleteSave(1);
                 Assert.Equal(1, saves.GetSaveCount());
+                // A slot past a gap is saved, loaded and deleted.
+                saves.WriteToSave(new Progress { level = 5 });
+                saves.Save(3);
+                saves.Load(3);
+                Assert.Equal(5, saves.GetObject<Progress>(0).level);
                 saves.DeleteAllSaves();
                 Assert.Equal(0, saves.GetSaveCount());
             }

@@ -41,13 +41,13 @@ namespace Gardador.Toolkit.PlayerManagement
         }
 
         /// <summary>
-        /// Equals compares hashes, which include inputID, so it can disagree with ==, and two
-        /// different values could give the same hash.
+        /// Equals compares the fields the hash is built from, inputID included, so it can disagree
+        /// with ==.
         /// </summary>
         public override bool Equals(object obj)
         {
             if (obj is PlayerInfo)
-                return obj.GetHashCode() == GetHashCode();
+                return ((PlayerInfo)obj).playerID == playerID && ((PlayerInfo)obj).clientID == clientID && ((PlayerInfo)obj).inputID == inputID;
             else
                 return false;
         }

@@ -249,7 +249,7 @@ namespace Gardador.Toolkit.Pooling
         }
 
         /// <summary>
-        /// An unknown name returns 0, which is a valid index of the first pool.
+        /// An unknown name returns -1, as an unknown prefab does.
         /// </summary>
         public static int GetObjectIndexByName(string name) {
             for(int i = 0; i < instance.objectPools.Count; i++) {
@@ -259,7 +259,7 @@ namespace Gardador.Toolkit.Pooling
             }
 
             Debug.LogError("No such pool: " + name);
-            return 0;
+            return -1;
         }
 
 

@@ -154,15 +154,17 @@ namespace Gardador.Toolkit.Save
         
 
         /// <summary>
-        /// Slots are read as 0..count-1, which assumes saved slots are numbered contiguously from
-        /// zero.
+        /// Slots are read from zero up until every stored save was met, so slot numbers may have
+        /// gaps; a missing slot reads as empty. Slot names have four digits, which ends the search.
         /// </summary>
         void GetSaves() {
-            string[] saves = new string[GetSaveCount()];
-            for(int i = 0; i < saves.Length; i++) {
-                saves[i] = LoadData(i);
+            List<string> saves = new List<string>();
+            for(int i = 0, found = 0, count = GetSaveCount(); found < count && i < 10000; i++) {
+                string data = LoadData(i);
+                if(data != null) found++;
+                saves.Add(data ?? string.Empty);
             }
-            loadedData = saves;
+            loadedData = saves.ToArray();
         }
 
         /// <summary>
@@ -202,7 +204,7 @@ namespace Gardador.Toolkit.Save
 
         public void DeleteAllSaves() {
             GetSaves();
-            int count = GetSaveCount();
+            int count = loadedData.Length;
             for(int i = 0; i < count; i++) {
                 DeleteSave(i);
             }
@@ -225,10 +227,12 @@ namespace Gardador.Toolkit.Save
         }
 
         string ReadPlayerPrefs(int slot) {
+            if(!PlayerPrefs.HasKey("SAVEDATA_" + slot.ToString("0000"))) return null;
             return Decrypt(PlayerPrefs.GetString("SAVEDATA_" + slot.ToString("0000")));
         }
 
         string ReadFromFile(string file) {
+            if(!File.Exists(file)) return null;
             return Decrypt(File.ReadAllText(file));
         }
 
@@ -267,7 +271,7 @@ namespace Gardador.Toolkit.Save
 
                 if (objType == typeof(float))
                 {
-                    str += (float)objectFields[i].GetValue(o);
+                    str += ((float)objectFields[i].GetValue(o)).ToString("R");
                 }
                 else if (objType == typeof(int))
                 {
