@@ -46,8 +46,8 @@ namespace Gardador.Toolkit.PlayerManagement
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj is PlayerInfo)
-                return ((PlayerInfo)obj).playerID == playerID && ((PlayerInfo)obj).clientID == clientID && ((PlayerInfo)obj).inputID == inputID;
+            if (obj is PlayerInfo other)
+                return other.playerID == playerID && other.clientID == clientID && other.inputID == inputID;
             else
                 return false;
         }
