@@ -43,7 +43,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G1_TeamSetupPanelEditsTheTeam()
+    public void TeamSetupPanelEditsTheTeam()
     {
         Host.Scenes.Start();
         Engine.Frame();
@@ -61,7 +61,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G2_LeftRightKeysJoinTeamsAndGoBackToTheCentre()
+    public void LeftRightKeysJoinTeamsAndGoBackToTheCentre()
     {
         Host.Scenes.Start();
         Input.SetKeys(KeyCode.A, KeyCode.RightArrow);
@@ -82,7 +82,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G3_StartNewGameLoadsTheMatchAndPlays()
+    public void StartNewGameLoadsTheMatchAndPlays()
     {
         Host.Scenes.Start();
         Engine.Frame();
@@ -96,7 +96,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G4_KickoffGivesCorgisCountsDownAndReleasesTheBall()
+    public void KickoffGivesCorgisCountsDownAndReleasesTheBall()
     {
         Host.Scenes.Start();
         Input.SetKeys(KeyCode.D);
@@ -123,7 +123,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G5_KeysMoveThePlayersCorgiRelativeToTheCameraAndSwitchHandsItOn()
+    public void KeysMoveThePlayersCorgiRelativeToTheCameraAndSwitchHandsItOn()
     {
         Host.Scenes.Start();
         Kickoff();
@@ -167,7 +167,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G6_AICorgisLeaveTheirSpotsWhilePlaying()
+    public void AICorgisLeaveTheirSpotsWhilePlaying()
     {
         Host.Scenes.Start();
         Match match = Kickoff();
@@ -184,7 +184,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G7_BallInAGoalScoresForTheOtherTeamThenPositionsReset()
+    public void BallInAGoalScoresForTheOtherTeamThenPositionsReset()
     {
         Host.Scenes.Start();
         Match match = Kickoff();
@@ -210,7 +210,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G8_TieAtFullTimeGivesOvertimeAndItsFirstGoalEndsTheGame()
+    public void TieAtFullTimeGivesOvertimeAndItsFirstGoalEndsTheGame()
     {
         Host.Scenes.Start();
         Match match = Kickoff();
@@ -231,7 +231,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G8_FullTimeWithoutATieEndsTheGame()
+    public void FullTimeWithoutATieEndsTheGame()
     {
         Host.Scenes.Start();
         Match match = Kickoff();
@@ -244,7 +244,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G9_ScoreOverlayShowsTimeScoresColoursAndCaptions()
+    public void ScoreOverlayShowsTimeScoresColoursAndCaptions()
     {
         Host.Scenes.Start();
         Match match = Kickoff();
@@ -284,7 +284,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G10_POrEscapePausesAndResumes()
+    public void POrEscapePausesAndResumes()
     {
         Host.Scenes.Start();
         Match match = Kickoff();
@@ -304,7 +304,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G11_GEndsPlayAgainRestartsExitToMenuCleansUp()
+    public void GEndsPlayAgainRestartsExitToMenuCleansUp()
     {
         Host.Scenes.Start();
         Kickoff();
@@ -325,7 +325,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G11_ExitToMenuAfterFullTimeLetsANewGameStart()
+    public void ExitToMenuAfterFullTimeLetsANewGameStart()
     {
         Host.Scenes.Start();
         Match match = Kickoff();
@@ -342,7 +342,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G12_CameraFollowsTheBallAndTurnsInputToItsHeading()
+    public void CameraFollowsTheBallAndTurnsInputToItsHeading()
     {
         Host.Scenes.Start();
         Match match = Kickoff();
@@ -358,7 +358,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G13_ABallHitPlaysTheBallSoundAndEmitsParticles()
+    public void ABallHitPlaysTheBallSoundAndEmitsParticles()
     {
         Host.Scenes.Start();
         Match match = Kickoff();
@@ -372,7 +372,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G14_CorgisBark()
+    public void CorgisBark()
     {
         Host.Scenes.Start();
         Kickoff();
@@ -387,7 +387,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G15_KeysAreReadPerPlayerAndAction()
+    public void KeysAreReadPerPlayerAndAction()
     {
         Host.Scenes.Start();
         Input.SetKeys(KeyCode.W, KeyCode.LeftArrow);
@@ -406,7 +406,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G15_ConfigureKeysRebindsKeyByKeyAndSaves()
+    public void ConfigureKeysRebindsKeyByKeyAndSaves()
     {
         Host.Scenes.Start();
         Engine.Frame();
@@ -427,7 +427,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G15_UpdateKeymapDataFollowsTheActionList()
+    public void UpdateKeymapDataFollowsTheActionList()
     {
         Host.Scenes.Start();
         KeyboardInput keyboard = Object.FindObjectOfType<KeyboardInput>();
@@ -447,7 +447,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G16_PlatformDependentKeepsOnlyStandaloneObjects()
+    public void PlatformDependentKeepsOnlyStandaloneObjects()
     {
         Host.Scenes.Start();
         PlatformDependent exit = Object.FindObjectOfType<PlatformDependent>();
@@ -459,7 +459,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G7_AGoalWithoutAMatchMakesNoMatch()
+    public void AGoalWithoutAMatchMakesNoMatch()
     {
         Host.Scenes.Start();
         Goal goal = new GameObject("Goal", typeof(BoxCollider)).AddComponent<Goal>();
@@ -471,7 +471,7 @@ public class GameTests
     }
 
     [Fact]
-    public void G11_AfterPlayAgainGoalsScoreInTheNewMatch()
+    public void AfterPlayAgainGoalsScoreInTheNewMatch()
     {
         Host.Scenes.Start();
         Match old = Kickoff();

@@ -1,4 +1,4 @@
-// Tests of the toolkit's pathfinding: Pathfinder (T1), PathfinderAgent (T2), PathfindingService (T3).
+// Tests of the toolkit's pathfinding: Pathfinder, PathfinderAgent, PathfindingService.
 using System;
 using Gardador.Toolkit.Data;
 using Gardador.Toolkit.Pathfinding;

@@ -1,4 +1,4 @@
-// Tests of the toolkit's pooling (T5), SaveManager (T6), PlayerManager (T4) and NetworkPooling (T9).
+// Tests of the toolkit's pooling, SaveManager, PlayerManager and NetworkPooling.
 using System;
 using System.IO;
 using Gardador.Toolkit.Data;
