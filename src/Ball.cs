@@ -21,12 +21,12 @@ public class Ball : MonoBehaviour
     }
 
     /// <summary>
-    /// Every collision plays sound 0 and sends out between 5 and 14 particles, since the integer
+    /// Every collision plays a Ball sound and sends out between 5 and 14 particles, since the integer
     /// Random.Range excludes its upper bound.
     /// </summary>
     void OnCollisionEnter(Collision data)
     {
-        AudioManager.Play(0, transform.position);
+        AudioManager.Play(AudioCategories.Ball, transform.position);
         hitParticles.Emit(Random.Range(5, 15));
     }
 

@@ -99,7 +99,7 @@ public class CorgiController : MonoBehaviour
             // plus up to one second, in real time.
             if (Random.value < 0.01f)
             {
-                yield return new WaitForSecondsRealtime(AudioManager.Play(1, hip.transform.position).length + Random.value);
+                yield return new WaitForSecondsRealtime(AudioManager.Play(AudioCategories.Dog, hip.transform.position).length + Random.value);
             }
 
             yield return null;
@@ -158,13 +158,12 @@ public class CorgiController : MonoBehaviour
                     {
                         markerMaterial.color = (controllerID == 0) ? Color.red : Color.blue;
                         // Determine direction based on input
-                        if (KeyboardInput.GetKey(controllerID, 0))
+                        if (KeyboardInput.GetKey(controllerID, KeyboardMap.Left))
                         {
-                            // Actions 0 to 3 are read as left, right, up and down; when both keys
-                            // of a pair are held, the first one wins.
+                            // When both keys of a pair are held, the first one wins.
                             preferredDirection.x = -1f;
                         }
-                        else if (KeyboardInput.GetKey(controllerID, 1))
+                        else if (KeyboardInput.GetKey(controllerID, KeyboardMap.Right))
                         {
                             preferredDirection.x = 1f;
                         }
@@ -173,11 +172,11 @@ public class CorgiController : MonoBehaviour
                             preferredDirection.x = 0f;
                         }
 
-                        if (KeyboardInput.GetKey(controllerID, 2))
+                        if (KeyboardInput.GetKey(controllerID, KeyboardMap.Forward))
                         {
                             preferredDirection.z = 1f;
                         }
-                        else if (KeyboardInput.GetKey(controllerID, 3))
+                        else if (KeyboardInput.GetKey(controllerID, KeyboardMap.Back))
                         {
                             preferredDirection.z = -1f;
                         }

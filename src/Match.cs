@@ -213,7 +213,7 @@ public class Match : Singleton<Match>
                         }
                         startCountdownState += i.ToString("0");
                         
-                        AudioManager.Play(3, 1, transform.position, 0.25f, 0.85f, 0f);
+                        AudioManager.Play(AudioCategories.Game, 1, transform.position, 0.25f, 0.85f, 0f);
 
                         // Realtime waits let the countdown run whatever the timeScale.
                         yield return new WaitForSecondsRealtime(1f);
@@ -221,7 +221,7 @@ public class Match : Singleton<Match>
 
                     // Now display the GO text, and after the text is gone, break into the next wave
                     StartCoroutine(ShowGo());
-                    AudioManager.Play(3, 0, transform.position, 0.5f, 1f, 0f);
+                    AudioManager.Play(AudioCategories.Game, 0, transform.position, 0.5f, 1f, 0f);
                     StartGame();
 
                     yield return null;
@@ -234,7 +234,7 @@ public class Match : Singleton<Match>
                     // Only Playing counts down; Overtime has no timer and ends on the next goal.
                     if (matchTime <= 0f)
                     {
-                        AudioManager.Play(3, 0, transform.position, 1f, 1f, 1f);
+                        AudioManager.Play(AudioCategories.Game, 0, transform.position, 1f, 1f, 1f);
 
                         if (teamScores[0] == teamScores[1])
                         {
