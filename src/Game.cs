@@ -123,9 +123,6 @@ public class Game : Singleton<Game>
             OnInitializationStarted();
         }
 
-        // Created but never used in this method.
-        CoroutineFrameSkip frameskip = new CoroutineFrameSkip(4f); //Allow the coroutine to execute for 4ms per frame, for smooth framerates while loading
-
         gameState = GameState.Initializing; //After init, set gameState to Initializing
 
         //After being initialized call...

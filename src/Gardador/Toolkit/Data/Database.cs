@@ -16,7 +16,7 @@ namespace Gardador.Toolkit.Data
 
         public static bool Exists
         {
-            get { return (Object)instance; }
+            get { return instance; }
         }
 
         public TEntry[] data;
@@ -46,7 +46,7 @@ namespace Gardador.Toolkit.Data
             for (int i = 0; i < databases.Length; i++)
             {
                 TSelf database = databases[i] as TSelf;
-                if ((Object)database)
+                if (database)
                 {
                     database.UpdateDataIndexing();
                     return;

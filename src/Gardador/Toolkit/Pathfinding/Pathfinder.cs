@@ -168,7 +168,7 @@ namespace Gardador.Toolkit.Pathfinding {
                             int sampleCount = Mathf.CeilToInt(d/sampleRate);
                             for (int s = 0; s < sampleCount; s++) {
                                 if (frameSkip) yield return new WaitForEndOfFrame();
-                                Vector3 rayRoot = Vector3.Lerp(A, B, (float)s / (float)sampleCount);
+                                Vector3 rayRoot = Vector3.Lerp(A, B, (float)s / sampleCount);
 
                                 RaycastHit hit;
                                 // This ray has no layer mask. Any collider within heightLimit +
@@ -211,7 +211,7 @@ namespace Gardador.Toolkit.Pathfinding {
                     var totalSteps = Mathf.CeilToInt(dist / maxAllowedGap);
                     for (int si = 0; si < totalSteps; si++) {
                         if (frameSkip) yield return null;
-                        var wwPos = Vector3.Lerp(wp.floorPoint, cnWp.floorPoint, (float)si / (float)totalSteps);
+                        var wwPos = Vector3.Lerp(wp.floorPoint, cnWp.floorPoint, (float)si / totalSteps);
                         // Each probe starts 0.1 above the floor line and must hit walkableLayer
                         // within heightLimit. Otherwise the link is dropped in both directions.
                         if (!Physics.Raycast(wwPos + Vector3.up*0.1f, Vector3.down, heightLimit, walkableLayer)) {
@@ -465,8 +465,6 @@ namespace Gardador.Toolkit.Pathfinding {
                         Waypoint wp = current.connections[i];
                         if (!wp) continue;
                         if (wp.isClosed) continue;
-                        float yDiff = wp.floorPoint.y - current.floorPoint.y;
-                        yDiff = 0;
                         if (!wp.isOpen) {
                             wp.isOpen = true;
                             open.Add(wp);
@@ -524,7 +522,7 @@ namespace Gardador.Toolkit.Pathfinding {
                 calculationsDone++;
                 float elapsed = (Time.time - startTime);
                 totalTime += elapsed;
-                avgTime = totalTime / (float)calculationsDone;
+                avgTime = totalTime / calculationsDone;
             }
         }
 
@@ -576,8 +574,7 @@ namespace Gardador.Toolkit.Pathfinding {
         }
 
         public bool iswalkable(Vector3 position) {
-            Cell val = GetCell(position);
-            return !(null == val);
+            return null != GetCell(position);
         }
 
         /// <summary>

@@ -107,7 +107,7 @@ namespace Gardador.Toolkit.Pathfinding
                         // target when it stands above or below it.
                         stepOffset = 0;
                     }
-                    if (stepOffset < stepThreshold && stepOffset > -dropThreshold && Pathfinder.IsPointVisible(worldPosition, pathRequest.path.waypoints[i].position, (int)visibilityBlockMask, radius * 0.25f, false))
+                    if (stepOffset < stepThreshold && stepOffset > -dropThreshold && Pathfinder.IsPointVisible(worldPosition, pathRequest.path.waypoints[i].position, visibilityBlockMask, radius * 0.25f, false))
                     {
                         Vector3 directionTocheck = pathRequest.path.waypoints[i].position - floorPoint;
                         directionTocheck.y = 0;
@@ -211,7 +211,6 @@ namespace Gardador.Toolkit.Pathfinding
         /// </summary>
         public float TestSlope(Vector3 offset)
         {
-            float exitreturn = 1000;
             offset.y = 0;
             Vector3 startPoint = floorPoint + offset + Vector3.up;
             Debug.DrawLine(floorPoint + Vector3.up, startPoint);
@@ -224,7 +223,7 @@ namespace Gardador.Toolkit.Pathfinding
                 return hit.distance - 1;
             }
 
-            return exitreturn;
+            return 1000;
         }
 
         void OnDrawGizmos()

@@ -14,8 +14,7 @@ namespace Gardador.Toolkit.Pooling
 
         public override bool OnSerialize(NetworkWriter writer, bool forceAll)
         {
-            bool retVal = false;
-            return retVal;
+            return false;
         }
 
         public override void OnDeserialize(NetworkReader reader, bool initialState)

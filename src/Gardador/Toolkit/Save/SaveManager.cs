@@ -308,12 +308,9 @@ namespace Gardador.Toolkit.Save
             FieldInfo[] objectFields = type.GetFields();
             string[] blocks = str.Split(Convert.ToChar(255));
 
-            int _block = block;
-
-            if (blocks[_block].Length > 0)
+            if (blocks[block].Length > 0)
             {
-                string[] objectData = blocks[_block].Split(Convert.ToChar(254));
-                int lastIndex = objectData.Length - 2;
+                string[] objectData = blocks[block].Split(Convert.ToChar(254));
 
                 for (int i = 1; i < objectData.Length; i++)
                 {
