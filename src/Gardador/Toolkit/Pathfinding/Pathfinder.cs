@@ -211,10 +211,10 @@ namespace Gardador.Toolkit.Pathfinding {
                     var totalSteps = Mathf.CeilToInt(dist / maxAllowedGap);
                     for (int si = 0; si < totalSteps; si++) {
                         if (frameSkip) yield return null;
-                        var wwPos = Vector3.Lerp(wp.floorPoint, cnWp.floorPoint, (float)si / totalSteps);
+                        var probePosition = Vector3.Lerp(wp.floorPoint, cnWp.floorPoint, (float)si / totalSteps);
                         // Each probe starts 0.1 above the floor line and must hit walkableLayer
                         // within heightLimit. Otherwise the link is dropped in both directions.
-                        if (!Physics.Raycast(wwPos + Vector3.up*0.1f, Vector3.down, heightLimit, walkableLayer)) {
+                        if (!Physics.Raycast(probePosition + Vector3.up*0.1f, Vector3.down, heightLimit, walkableLayer)) {
                             ++debug_Removed;
                             wp.connections.Remove(cnWp);
                             cnWp.connections.Remove(wp);
@@ -562,15 +562,15 @@ namespace Gardador.Toolkit.Pathfinding {
         /// above 1000000.
         /// </summary>
         private Waypoint LowestF(List<Waypoint> open) {
-            float cF = 1000000;
-            Waypoint l = null;
+            float lowestF = 1000000;
+            Waypoint lowest = null;
             for (int i = 0; i < open.Count; i++) {
-                if (open[i].F <= cF) {
-                    cF = open[i].F;
-                    l = open[i];
+                if (open[i].F <= lowestF) {
+                    lowestF = open[i].F;
+                    lowest = open[i];
                 }
             }
-            return l;
+            return lowest;
         }
 
         public bool iswalkable(Vector3 position) {

@@ -39,7 +39,7 @@ namespace Gardador.Toolkit.Pathfinding
         protected Pathfinder.PathRequest pathRequest;
         private Vector3 floorPoint;
         Vector3 dodgeVector = Vector3.zero;
-        private float directionToCurrentTarget;
+        private float closenessToCurrentTarget;
         public float slopeValue;
         /// <summary>
         /// The same request object is handed in each time, so the pathfinder fills in the path this
@@ -72,7 +72,7 @@ namespace Gardador.Toolkit.Pathfinding
 
             // Drifts the look-ahead distance for the drop test toward a length based on how close
             // the current target is, with a loosen rate per second.
-            slopeTestDistance = Mathf.MoveTowards(slopeTestDistance, Mathf.Pow(directionToCurrentTarget, edgeDetectorLoosenPower), edgeDetectorLoosen * Time.deltaTime);
+            slopeTestDistance = Mathf.MoveTowards(slopeTestDistance, Mathf.Pow(closenessToCurrentTarget, edgeDetectorLoosenPower), edgeDetectorLoosen * Time.deltaTime);
 
             RaycastHit floorPointHit;
             // The ray starts one unit above the transform and reaches floorOffset * 2, so ground
@@ -173,7 +173,7 @@ namespace Gardador.Toolkit.Pathfinding
 
                 // Maps the horizontal distance to 0..1, with 0 at 8 units or more and 1 on top of
                 // the target; for example a distance of 2 gives 0.75.
-                directionToCurrentTarget = 1f - Mathf.Clamp01(moveDirection.magnitude / 8f);
+                closenessToCurrentTarget = 1f - Mathf.Clamp01(moveDirection.magnitude / 8f);
             }
             else
             {

@@ -104,7 +104,7 @@ namespace Gardador.Toolkit.Pooling
         /// Delayed removal of the object.
         /// </summary>
         public void Push(float t) {
-            StartCoroutine(DelayedDestroy(t));
+            StartCoroutine(DelayedPush(t));
         }
 
 
@@ -112,7 +112,7 @@ namespace Gardador.Toolkit.Pooling
         /// If the object is pushed by other means before the delay ends, this push is ignored
         /// because Push only acts on live objects.
         /// </summary>
-        IEnumerator DelayedDestroy(float t) {
+        IEnumerator DelayedPush(float t) {
             yield return new WaitForSeconds(t);
             PoolDatabase.Push(this);
         }
